@@ -119,3 +119,5 @@ public class MeResponse
     public string Email { get; set; } = "";
     public bool? Subscribed { get; set; }
 }
+
+public enum Region { Asia, UnitedStates, Other }
