@@ -11,6 +11,8 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
         Title = "SyveZa";
         // Size is in physical pixels, so the window looks smaller on high-DPI displays.
         AppWindow.Resize(new Windows.Graphics.SizeInt32 { Width = 1280, Height = 800 });
+        foreach (Microsoft.UI.Xaml.Controls.NavigationViewItem item in NavView.MenuItems)
+            item.Content = Localization.Instance.Get($"nav.{item.Tag}");
 
         // Fires after an interactive sign-in; the block below does the same for a session already
         // stored.
@@ -29,6 +31,12 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
             UpdateAccountFooter();
             ContentFrame.Navigate(typeof(ConnectPage));
         }
+
+        AuthStore.Instance.SignedOut += () =>
+        {
+            NavView.Visibility      = Microsoft.UI.Xaml.Visibility.Collapsed;
+            LoginOverlay.Visibility = Microsoft.UI.Xaml.Visibility.Visible;
+        };
 
         // Waits for Loaded because a ContentDialog needs a XamlRoot, which is only available once
         // the tree is loaded.

@@ -23,7 +23,7 @@ public class PrefsTests
         {
             l.SetLanguage(Localization.Language.ChineseSimplified);
             Assert.Equal("zh-Hans", new Localization().CodeForCurrent);
-            Assert.Equal("登录", l["login.signin"]);
+            Assert.Equal("登录", l.Get("login.signin"));
 
             l.SetLanguage(Localization.Language.System);
             Assert.Equal("", new Localization().CodeForCurrent);
@@ -42,8 +42,8 @@ public class PrefsTests
         Strings.En["test.only"] = "English only";
         try
         {
-            Assert.Equal("English only", l["test.only"]);
-            Assert.Equal("no.such.key", l["no.such.key"]);
+            Assert.Equal("English only", l.Get("test.only"));
+            Assert.Equal("no.such.key", l.Get("no.such.key"));
         }
         finally
         {

@@ -80,7 +80,7 @@ public class APIClient
         }
         catch (Exception e) when (e is HttpRequestException or TaskCanceledException or UriFormatException)
         {
-            throw new APIException(0, Localization.Instance["error.network"]);
+            throw new APIException(0, Localization.Instance.Get("error.network"));
         }
 
         using (res)
@@ -93,7 +93,7 @@ public class APIClient
                 catch (JsonException) { }
                 var key = code != null && Strings.En.ContainsKey("error." + code) ? "error." + code
                     : status == 401 ? "error.session_expired" : "error.http_generic";
-                throw new APIException(status, Localization.Instance[key]);
+                throw new APIException(status, Localization.Instance.Get(key));
             }
             return typeof(T) == typeof(object) ? default : await res.Content.ReadFromJsonAsync<T>(Json);
         }

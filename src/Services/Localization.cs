@@ -47,6 +47,6 @@ public class Localization
     /// The Chinese text when Chinese is in force and has the key, else the English text, else the
     /// key itself.
     /// </summary>
-    public string this[string key] =>
+    public string Get(string key) =>
         (IsChinese && Strings.ZhHans.TryGetValue(key, out var text)) || Strings.En.TryGetValue(key, out text) ? text : key;
 }
