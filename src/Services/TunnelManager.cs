@@ -58,7 +58,7 @@ public partial class TunnelManager : ObservableObject
 
         try
         {
-            var dataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SyveZa");
+            var dataDir = DataFolder.Dir;
             Directory.CreateDirectory(dataDir);
             var configPath = SingBoxConfigBuilder.WriteConfig(dataDir, server, uuid);
 

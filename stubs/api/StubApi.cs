@@ -43,8 +43,8 @@ public static class StubApi
         var app = builder.Build();
 
         IResult Error(int status, string code) => Results.Json(new { error = code }, statusCode: status);
-        Account? Caller(HttpContext c) =>
-            state.Sessions.GetValueOrDefault(c.Request.Headers.Authorization.ToString().Replace("Bearer ", ""));
+        string Token(HttpContext c) => c.Request.Headers.Authorization.ToString().Replace("Bearer ", "");
+        Account? Caller(HttpContext c) => state.Sessions.GetValueOrDefault(Token(c));
         string NewSession(Account a)
         {
             var token = Guid.NewGuid().ToString("N");
@@ -114,8 +114,7 @@ public static class StubApi
             lock (state)
             {
                 if (Caller(c) is not { } a) return Error(401, "unauthorized");
-                var mine = c.Request.Headers.Authorization.ToString().Replace("Bearer ", "");
-                foreach (var token in state.Sessions.Where(s => s.Value == a && s.Key != mine).Select(s => s.Key).ToList())
+                foreach (var token in state.Sessions.Where(s => s.Value == a && s.Key != Token(c)).Select(s => s.Key).ToList())
                     state.Sessions.Remove(token);
                 return Results.Ok();
             }
