@@ -30,7 +30,7 @@ public sealed partial class ConnectPage : Page
         Unloaded += (_, _) => Tunnel.PropertyChanged -= Tunnel_PropertyChanged;
     }
 
-    // sing-box may exit on a background thread, so the page is updated on its own.
+    // sing-box may exit on a background thread, so the update is queued on the page's dispatcher.
     private void Tunnel_PropertyChanged(object? sender, PropertyChangedEventArgs e) => DispatcherQueue.TryEnqueue(Update);
 
     private void Update()
