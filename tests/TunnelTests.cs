@@ -25,6 +25,13 @@ public class TunnelTests
         Assert.Equal(TunnelManager.Status.Disconnected, Tunnel.State);
         Assert.Null(Tunnel.ConnectedServer);
         Assert.Empty(Process.GetProcessesByName("sing-box"));
+
+        // Toggled off while the connect attempt still waits for sing-box: no error follows.
+        var connecting = Tunnel.ToggleAsync(Tokyo, "uuid-1");
+        await Tunnel.ToggleAsync(Tokyo, "uuid-1");
+        await connecting;
+        Assert.Equal(TunnelManager.Status.Disconnected, Tunnel.State);
+        Assert.Null(Tunnel.LastError);
     }
 
     [Fact]

@@ -29,6 +29,8 @@ public partial class TunnelManager : ObservableObject
 
     // For VPN-connect-time telemetry.
     private DateTimeOffset _connectStartedAt;
+    // Bumped by DisconnectAsync, so a connect attempt still waiting on sing-box knows it was cancelled.
+    private int _disconnects;
 
     public TunnelManager()
     {
@@ -55,6 +57,7 @@ public partial class TunnelManager : ObservableObject
         _connectStartedAt = DateTimeOffset.UtcNow;
         LastError = null;
         Telemetry.Instance.VpnAttempt(server.Name);
+        var disconnects = _disconnects;
 
         try
         {
@@ -66,6 +69,8 @@ public partial class TunnelManager : ObservableObject
             // A process that dies on startup is caught by the IsRunning check below. The reported
             // connect time includes this delay.
             await Task.Delay(800); // give it a beat to either bind or crash
+            // Toggled off meanwhile: DisconnectAsync has already stopped sing-box and set the state.
+            if (disconnects != _disconnects) return;
 
             if (!_runner.IsRunning)
                 throw new Exception("sing-box failed to start (exited immediately)");
@@ -88,6 +93,7 @@ public partial class TunnelManager : ObservableObject
     public async Task DisconnectAsync()
     {
         if (State == Status.Disconnected) return;
+        _disconnects++;
         // Captured before it is cleared so the disconnect telemetry still has the server name.
         var server = ConnectedServer;
         State = Status.Disconnecting;
