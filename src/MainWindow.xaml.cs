@@ -61,7 +61,7 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window
         }
         else
         {
-            (Microsoft.UI.Xaml.Application.Current as App)?.Exit();
+            Microsoft.UI.Xaml.Application.Current.Exit();
         }
     }
 
